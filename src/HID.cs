@@ -68,7 +68,9 @@ namespace ELRAVEL
                     catch
                     {
                        
-                        // Any failure while reading caps or building the stream ends up here.
+                        // Any failure while reading caps or building the stream ends up here; the
+                        // handle is closed so that the device can be opened again.
+                        Win32Usb.CloseHandle(m_hHandle);
                         throw new ApplicationException("Failed to get the detailed data from the hid.");
                     }
                     finally
@@ -80,6 +82,7 @@ namespace ELRAVEL
                 }
                 else
                 {
+                    Win32Usb.CloseHandle(m_hHandle);
                     throw new ApplicationException("GetPreparsedData failed");
                 }
             }
@@ -137,7 +140,8 @@ namespace ELRAVEL
             // Byte 0 is the report ID and byte 1 the command; 255 requests the serial number.
             bufferTx[1] = 255;
 
-            ReadData(bufferTx,ref bufferRx);
+            if (!ReadData(bufferTx,ref bufferRx))
+                throw new ApplicationException("Failed to read from the device");
 
             // Convert the bytes to text numbers and
             // return
@@ -160,7 +164,8 @@ namespace ELRAVEL
                 // 252 requests the capabilities, returned in reply bytes 3, 4 and 5.
                 bufferTx[1] = 252;
 
-                ReadData(bufferTx, ref bufferRx);
+                if (!ReadData(bufferTx, ref bufferRx))
+                    throw new ApplicationException("Failed to read from the device");
 
                 PanTilt = bufferRx[3];
                 Relays = bufferRx[4];
@@ -185,7 +190,8 @@ namespace ELRAVEL
                 byte[] bufferTx = new byte[11];
                 bufferTx[1] = 254;
 
-                ReadData(bufferTx, ref bufferRx);
+                if (!ReadData(bufferTx, ref bufferRx))
+                    throw new ApplicationException("Failed to read from the device");
 
                 // convert to nicer format
                 // V01.01 28/01/2010
@@ -203,7 +209,7 @@ namespace ELRAVEL
             return strSoftwareVersion;
         }
 
-        public void     SetSerialNumber(string SN)
+        public bool     SetSerialNumber(string SN)
         {
             byte[] bufferTx = new byte[11];
             bufferTx[0] = 0;
@@ -218,18 +224,18 @@ namespace ELRAVEL
                 bufferTx[2 + i] = (byte)SN[i];
             }
 
-            SendData(bufferTx);
+            return SendData(bufferTx);
 
         }
         
-        public void     SetCapabilities(byte PanTilt, byte Relays, byte LANC)
+        public bool     SetCapabilities(byte PanTilt, byte Relays, byte LANC)
         {
             byte[] bufferTx = new byte[11] { 0, 251, PanTilt, Relays, LANC, 0, 0, 0, 0, 0, 0 };
 
-            SendData(bufferTx);
+            return SendData(bufferTx);
         }
 
-        public void     SetTallyLamp(bool state)
+        public bool     SetTallyLamp(bool state)
         {
             byte[] bufferTx = new byte[11] { 0, 146, 0, 0, 0, 0, 0, 0, 0, 0, 0 };    // command 0x92
 
@@ -237,7 +243,7 @@ namespace ELRAVEL
             if (state) 
                 bufferTx[2] = 1;
 
-            SendData(bufferTx);
+            return SendData(bufferTx);
         }
 
 

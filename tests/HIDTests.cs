@@ -130,10 +130,18 @@ namespace ELRAVEL.Tests
             byte[] bufferRx = new byte[11];
             Assert.False(oMissing.SendData(new byte[11]));
             Assert.False(oMissing.ReadData(new byte[11], ref bufferRx));
+            // A head that cannot be opened is not connected, and no read reports a zero reply as its answer.
+            Assert.False(oMissing.CheckConnected());
+            Assert.Throws<ApplicationException>(() => oMissing.GetSerialNumber());
+            byte PanTilt = 0, Relays = 0, LANC = 0;
+            Assert.False(oMissing.GetCapabilities(ref PanTilt, ref Relays, ref LANC));
+            Assert.Equal("Error", oMissing.GetSoftwareVersion());
 
+            // The failed open releases the file, so the second fails the same way.
             string strFile = Path.GetTempFileName();
-            Assert.Equal("GetPreparsedData failed",
-                Assert.Throws<ApplicationException>(() => new HID().Initialise(strFile)).Message);
+            for (int i = 0; i < 2; i++)
+                Assert.Equal("GetPreparsedData failed",
+                    Assert.Throws<ApplicationException>(() => new HID().Initialise(strFile)).Message);
             File.Delete(strFile);
         }
     }
