@@ -288,7 +288,6 @@ namespace ELRAVEL
                 m_oFile.Write(TxData, 0, TxData.Length);
 
                  // Get the data..
-                 BytesRead = 0;
                  // RxData must hold at least 11 bytes. The result is true only when exactly 11
                  // bytes come back.
                  BytesRead = m_oFile.Read(RxData, 0, 11);
